@@ -128,6 +128,11 @@ public class ObjectTriggerVehicleMovement : MonoBehaviour
             Debug.LogError("ObjectTriggerVehicleMovement: 대상 차량이 설정되지 않았습니다.");
             enabled = false;
         }
+        else
+        {
+            // VehicleController가 있는 차량은 그것으로 움직임
+            vehicleController = targetVehicle.GetComponent<VehicleController>();
+        }
     }
 
     private void OnTriggerEnter(Collider other)

@@ -176,6 +176,12 @@ public class SingleColliderTimer : MonoBehaviour
         isTimerRunning = true;
         elapsedTime = 0f;
 
+        // 랩 녹화 시작
+        if (replayMaker != null)
+        {
+            replayMaker.StartRecording();
+        }
+
         if (timerText != null)
         {
             timerText.gameObject.SetActive(true);
@@ -185,6 +191,12 @@ public class SingleColliderTimer : MonoBehaviour
     void StopTimer()
     {
         isTimerRunning = false;
+
+        // 랩 녹화 종료 (리플레이 파일 저장)
+        if (replayMaker != null)
+        {
+            replayMaker.StopRecording();
+        }
     }
 
     public void ResetTimer()
