@@ -47,8 +47,18 @@ namespace UnityEngine
             pixels = new Color32[width * height];
         }
 
-        public Color[] GetPixels() => Array.ConvertAll(pixels, p => (Color)p);
-        public void SetPixels(Color[] colors) => pixels = Array.ConvertAll(colors, c => (Color32)c);
+        public Color[] GetPixels()
+        {
+            var colors = new Color[pixels.Length];
+            for (int i = 0; i < colors.Length; i++) colors[i] = pixels[i];
+            return colors;
+        }
+
+        public void SetPixels(Color[] colors)
+        {
+            for (int i = 0; i < colors.Length; i++) pixels[i] = colors[i];
+        }
+
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
         public void Apply(bool updateMipmaps = true) { }
@@ -58,8 +68,7 @@ namespace UnityEngine
         {
             var from = RenderTexture.active ?? throw new InvalidOperationException("ReadPixels needs an active RenderTexture");
             for (int y = 0; y < (int)source.height; y++)
-            for (int x = 0; x < (int)source.width; x++)
-                pixels[(destY + y) * width + destX + x] = from.pixels[((int)source.y + y) * from.width + (int)source.x + x];
+                Array.Copy(from.pixels, ((int)source.y + y) * from.width + (int)source.x, pixels, (destY + y) * width + destX, (int)source.width);
         }
 
         public byte[] EncodeToPNG() => Encode(SKEncodedImageFormat.Png, 100);

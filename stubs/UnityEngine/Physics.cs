@@ -125,7 +125,11 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly Dictionary<(Collider, Collider), bool> touching = new Dictionary<(Collider, Collider), bool>();
 
-        internal static void Clear() => touching.Clear();
+        internal static void Clear()
+        {
+            touching.Clear();
+            solidsFrame = -1;
+        }
 
         static List<Collider> Colliders() => Host.objects.Where(o => o.activeInHierarchy)
             .SelectMany(o => o.GetComponents<Collider>()).Where(c => c.enabled).ToList();
@@ -197,15 +201,24 @@ namespace UnityEngine
                 Host.Send(c, message, arg);
         }
 
+        // The solid boxes, taken once a frame: a scan casts many rays at the same world.
+        static List<(Collider collider, Vector3 min, Vector3 max)> solids;
+        static int solidsFrame = -1;
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = -1)
         {
+            if (solidsFrame != Time.frameCount)
+            {
+                solids = Colliders().Where(c => !c.isTrigger).Select(c => { var (min, max) = c.WorldBox(); return (c, min, max); }).ToList();
+                solidsFrame = Time.frameCount;
+            }
             hitInfo = default;
             Vector3 d = direction.normalized;
             float best = maxDistance;
             bool found = false;
-            foreach (var c in Colliders().Where(c => !c.isTrigger && ((1 << c.gameObject.layer) & layerMask) != 0))
+            foreach (var (c, min, max) in solids)
             {
-                var (min, max) = c.WorldBox();
+                if (c.destroyed || ((1 << c.gameObject.layer) & layerMask) == 0) continue;
                 if (origin.x >= min.x && origin.x <= max.x && origin.y >= min.y && origin.y <= max.y && origin.z >= min.z && origin.z <= max.z) continue;
                 float near = 0f, far = best;
                 int axis = -1;
