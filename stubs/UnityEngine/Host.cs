@@ -84,7 +84,7 @@ namespace UnityEngine
                 foreach (var name in seen[i].GetReferencedAssemblies())
                     if (!name.Name.StartsWith("System") && !name.Name.StartsWith("Microsoft") && seen.All(a => a.GetName().Name != name.Name))
                         try { seen.Add(Assembly.Load(name)); } catch (System.IO.IOException) { }
-            var methods = seen
+            var methods = seen.Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"))
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } })
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)));
@@ -255,12 +255,7 @@ namespace UnityEngine
                 case "wait": return Time.timeAsDouble + Arg(1, 0);
                 case "quit": Application.Quit(); break;
                 case "screen": Screen(); break;
-                case "gizmos":
-                    Drawing = true;
-                    Broadcast("OnDrawGizmos");
-                    Broadcast("OnDrawGizmosSelected");
-                    Drawing = false;
-                    break;
+                case "gizmos": DrawGizmos(); break;
                 case "click":
                     var button = Target()?.GetComponent<Button>();
                     if (button == null) Console.WriteLine($"no active button {w.ElementAtOrDefault(1)}");
@@ -296,6 +291,15 @@ namespace UnityEngine
             }
             if (calls == 0) Console.WriteLine($"no method {method} on {target?.name ?? "(no active object)"}");
             return calls;
+        }
+
+        // Runs the scripts' gizmo drawing; each Gizmos call prints a line.
+        public static void DrawGizmos()
+        {
+            Drawing = true;
+            Broadcast("OnDrawGizmos");
+            Broadcast("OnDrawGizmosSelected");
+            Drawing = false;
         }
 
         // Prints what the screen shows: the active objects with their positions and UI state, then the OnGUI labels.
