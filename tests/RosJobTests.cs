@@ -16,7 +16,7 @@ public class RosJobTests
     static bool Connected => Sim.Get<ROSConnector>("Car").IsConnected();
 
     // Steps game time until the condition holds, giving the link's threads real time too.
-    static bool Until(Func<bool> condition) => Sim.Until(() => { Thread.Sleep(2); return condition(); }, 20);
+    static bool Until(Func<bool> condition) => Sim.Until(() => { Thread.Sleep(2); return condition(); }, 60);
 
     // Waits in real time, without stepping, for what is on its way to the listener.
     static void Wait(Func<bool> condition) { for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(50); }

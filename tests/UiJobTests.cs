@@ -195,12 +195,14 @@ public class UiJobTests
         return panels;
     }
 
-    // Waits for the program to quit, at most ~8 s of real time.
-    static bool UntilQuit()
+    // Steps until the condition holds, at most ~8 s of real time: the validator waits for the network in real time.
+    static bool RealUntil(Func<bool> condition)
     {
         var clock = Stopwatch.StartNew();
-        return Sim.Until(() => Host.QuitRequested || clock.Elapsed.TotalSeconds > 8, 1e5f) && Host.QuitRequested;
+        return Sim.Until(() => condition() || clock.Elapsed.TotalSeconds > 8, 1e5f) && condition();
     }
+
+    static bool UntilQuit() => RealUntil(() => Host.QuitRequested);
 
     // Job 24: past 2025-12-31 by the time server, ExpirationPanel shows and the program quits 3 s later.
     [Fact]
@@ -208,7 +210,7 @@ public class UiJobTests
     {
         using var server = new TimeServer(() => DateTime.UtcNow);
         var (error, expired) = BuildExpiryCheck();
-        Assert.True(Sim.Until(() => expired.activeSelf, 100));
+        Assert.True(RealUntil(() => expired.activeSelf));
         float shown = Time.time;
         Assert.True(UntilQuit());
         Assert.Equal(3f, Time.time - shown, 1);
@@ -232,8 +234,7 @@ public class UiJobTests
         var date = new DateTime(2025, 6, 1, 12, 34, 56, 750, DateTimeKind.Utc);
         using var server = new TimeServer(() => date);
         var (error, expired) = BuildExpiryCheck();
-        var clock = Stopwatch.StartNew();
-        Assert.True(Sim.Until(() => Sim.Log.Contains("(서버: 127.0.0.1)") || clock.Elapsed.TotalSeconds > 3, 1e5f));
+        Assert.True(RealUntil(() => Sim.Log.Contains("(서버: 127.0.0.1)")));
         Assert.Contains($": {date.ToLocalTime()} (서버", Sim.Log);
         Sim.Seconds(5);
         Assert.False(Host.QuitRequested || error.activeSelf || expired.activeSelf);
