@@ -36,8 +36,6 @@ namespace UnityEngine
         public TextureFormat format { get; }
         public int mipmapCount { get; }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width;
@@ -98,7 +96,6 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 1f);
 
         public void Render()
@@ -150,7 +147,6 @@ namespace UnityEngine
         Vector3[] positions = new Vector3[0];
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public float startWidth { get; set; }
         public float endWidth { get; set; }
         public bool useWorldSpace { get; set; }

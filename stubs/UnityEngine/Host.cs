@@ -158,8 +158,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(c => c.owner == owner);
-
         static void Advance(Coroutine co)
         {
             bool more;
