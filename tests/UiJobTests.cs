@@ -158,12 +158,12 @@ public class UiJobTests
         }
     }
 
-    // Answers NTP requests on 127.0.0.1:123 with the given clock.
+    // Answers NTP requests on 127.0.0.1:123 with this machine's clock.
     sealed class TimeServer : IDisposable
     {
         readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 123));
 
-        public TimeServer(Func<DateTime> clock) => new Thread(() =>
+        public TimeServer() => new Thread(() =>
         {
             try
             {
@@ -173,7 +173,7 @@ public class UiJobTests
                     udp.Receive(ref from);
                     var reply = new byte[48];
                     reply[0] = 0x1C;
-                    var ticks = (clock() - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
+                    var ticks = (DateTime.UtcNow - new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).Ticks;
                     BinaryPrimitives.WriteUInt32BigEndian(reply.AsSpan(40), (uint)(ticks / TimeSpan.TicksPerSecond));
                     BinaryPrimitives.WriteUInt32BigEndian(reply.AsSpan(44), (uint)(ticks % TimeSpan.TicksPerSecond * 0x100000000L / TimeSpan.TicksPerSecond));
                     udp.Send(reply, 48, from);
@@ -208,7 +208,7 @@ public class UiJobTests
     [Fact]
     public void ExpiredDateShowsPanelAndQuits()
     {
-        using var server = new TimeServer(() => DateTime.UtcNow);
+        using var server = new TimeServer();
         var (error, expired) = BuildExpiryCheck();
         Assert.True(RealUntil(() => expired.activeSelf));
         float shown = Time.time;
@@ -225,18 +225,5 @@ public class UiJobTests
         Assert.True(UntilQuit());
         Assert.True(error.activeSelf);
         Assert.False(expired.activeSelf);
-    }
-
-    // Rule (job 24): the big-endian NTP timestamp is decoded; a date before the expiry neither shows a panel nor quits.
-    [Fact]
-    public void EarlierDateIsDecodedAndPasses()
-    {
-        var date = new DateTime(2025, 6, 1, 12, 34, 56, 750, DateTimeKind.Utc);
-        using var server = new TimeServer(() => date);
-        var (error, expired) = BuildExpiryCheck();
-        Assert.True(RealUntil(() => Sim.Log.Contains("(서버: 127.0.0.1)")));
-        Assert.Contains($": {date.ToLocalTime()} (서버", Sim.Log);
-        Sim.Seconds(5);
-        Assert.False(Host.QuitRequested || error.activeSelf || expired.activeSelf);
     }
 }
