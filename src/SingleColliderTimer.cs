@@ -116,6 +116,12 @@ public class SingleColliderTimer : MonoBehaviour
         // 카운트 초기화
         roadCount = 1;
 
+        // 진행 중인 랩 녹화는 저장하지 않고 종료
+        if (replayMaker != null)
+        {
+            replayMaker.isRecording = false;
+        }
+
         ResetTimer();
 
         timerText.gameObject.SetActive(true);

@@ -165,7 +165,7 @@ public class DrivingJobTests
         Assert.False(Sim.Until(() => Lit() != "Green", 20));
     }
 
-    // Job 16: R puts listed objects back, stops vehicles and AI cars (in that frame only: their coroutines go on), resets light, timer, counters, TrafficText.
+    // Job 16: R puts listed objects back, stops vehicles and AI cars for good with their triggers armed again, resets light, timer, counters, TrafficText.
     [Fact]
     public void ResetPutsEverythingBack()
     {
@@ -194,9 +194,14 @@ public class DrivingJobTests
         Assert.Equal("Red", Lit());
         Assert.Equal("00:00.00", Sim.Text("TimerText"));
         Assert.Equal(Vector3.zero, Pos("Car"));
+        Assert.False(Sim.Until(() => ai1.position != new Vector3(15, 0, 60) || ai2.position != new Vector3(-15, 0, 60), 5));
+        Assert.True(Drive(KeyCode.W, () => Pos("Car").z > 36)); // through both triggers again
+        Assert.True(Sim.Until(() => ai1.position.x < 14.5f && ai2.position.x > -10f, 4));
+        Assert.False(Sim.Until(() => Lit() != "Green", 8));
     }
 
-    // Job 17: after a lap, R then Yes plays the lap back along its path; everything resets at its end.
+    // Job 17: after a lap, R then Yes plays the lap back along its path; everything resets at its end; a lap driven
+    // after that plays back as that lap alone.
     [Fact]
     public void ReplayPlaysTheLapBack()
     {
@@ -212,7 +217,14 @@ public class DrivingJobTests
         Assert.Equal(Vector3.zero, Pos("Car"));
         Assert.Equal("00:00.00", Sim.Text("TimerText"));
         Assert.False(On("FinishPanel"));
-        Assert.True(Drive(KeyCode.W, () => Pos("Car").z > 1, 1)); // the car drives again
+        Assert.True(Drive(KeyCode.W, () => Pos("Car").z > 19)); // the car drives again
+        Assert.True(Drive(KeyCode.S, () => On("FinishPanel")));
+        float lap = (float)TimeSpan.ParseExact(Sim.Text("TimerText"), @"mm\:ss\.ff", null).TotalSeconds;
+        Press(KeyCode.R);
+        Click("Yes");
+        float start = Time.time;
+        Assert.True(Sim.Until(() => Sim.Log.Split("Replay completed").Length > 2, 30));
+        Assert.Equal(lap, Time.time - start, 0.2f);
     }
 
     // Job 17, no file: Yes logs "Replay file not found" and nothing moves; No just closes the popup.
