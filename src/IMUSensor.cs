@@ -57,9 +57,8 @@ public class IMUSensor : MonoBehaviour
             if (rosConnector != null && rosConnector.IsConnected())
             {
                 CollectAndSendIMUData();
+                timeSinceLastUpdate = 0f;
             }
-            
-            timeSinceLastUpdate = 0f;
         }
     }
     
@@ -92,10 +91,10 @@ public class IMUSensor : MonoBehaviour
         
         // 선형 가속도 (m/s^2)
         // 1. 선속도의 미분을 통해 가속도 계산
-        Vector3 acceleration = (vehicleRigidbody.linearVelocity - previousVelocity) / Time.fixedDeltaTime;
+        Vector3 acceleration = (vehicleRigidbody.linearVelocity - previousVelocity) / timeSinceLastUpdate;
         
-        // 2. 중력 가속도 추가 (Unity에서는 자동으로 계산에 포함되지 않음)
-        acceleration += Physics.gravity;
+        // 2. 중력 반영: 가속도계는 비력(가속도 - 중력)을 측정하므로 정지 시 위쪽으로 9.81
+        acceleration -= Physics.gravity;
         
         // 3. 지역 좌표계로 변환
         acceleration = transform.InverseTransformDirection(acceleration);

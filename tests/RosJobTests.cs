@@ -136,20 +136,23 @@ public class RosJobTests
         Assert.Contains("SubScreen (0.00, 0.00, 0.00) image=640x480", Sim.Log);
     }
 
-    // Job 6: Imu on /vehicle/Imu: gravity in linear_acceleration at rest, and the forward acceleration when driving.
+    // Job 6: Imu on /vehicle/Imu: the upward specific force of gravity in linear_acceleration at rest, and the
+    // forward acceleration when driving: at a 10 Hz update rate, the velocity change over the 0.1 s between updates.
     [Fact]
     public void ImuCarriesGravityAndAcceleration()
     {
         using var ros = Linked();
-        Sim.Seconds(0.1f);
+        Sim.Set(Sim.Get<IMUSensor>("IMU"), "updateRate", 10f);
+        Sim.Seconds(0.2f);
         var rest = Last(ros, "/vehicle/Imu", ImuMsg.Deserialize);
         Assert.Equal("imu_frame", rest.header.frame_id);
         var a = rest.linear_acceleration;
-        Assert.True(Math.Abs(a.x) < 0.1 && Math.Abs(a.y) < 0.1 && Math.Abs(a.z + 9.81) < 0.1, $"{a.x} {a.y} {a.z}");
+        Assert.True(Math.Abs(a.x) < 0.1 && Math.Abs(a.y) < 0.1 && Math.Abs(a.z - 9.81) < 0.1, $"{a.x} {a.y} {a.z}");
         ros.Send("/vehicle/Control", new NordetiaMotorMsg(new HeaderMsg(), 0f, 50f));
-        Assert.True(Until(() => Sim.Get<Rigidbody>("Car").linearVelocity.z > 1));
-        var drive = Last(ros, "/vehicle/Imu", ImuMsg.Deserialize, Time.timeAsDouble - 0.01).linear_acceleration;
-        Assert.True(drive.y > 5 && Math.Abs(drive.x) < 0.1, $"{drive.x} {drive.y}");
+        Assert.True(Until(() => Sim.Get<Rigidbody>("Car").linearVelocity.z > 4));
+        Last(ros, "/vehicle/Imu", ImuMsg.Deserialize, Time.timeAsDouble - 0.01);
+        var drive = ros.Messages("/vehicle/Imu", ImuMsg.Deserialize).Select(m => m.linear_acceleration).MaxBy(v => v.y);
+        Assert.True(drive.y > 10 && drive.y < 26 && Math.Abs(drive.x) < 0.1, $"{drive.x} {drive.y}");
     }
 
     // Job 7 (car moving, as frames publish on change): /tf carries odom, base_link and the sensor frames, /tf_static world->map; the overlays; the console calls.
