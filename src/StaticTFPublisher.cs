@@ -24,7 +24,7 @@ public class StaticTFPublisher : MonoBehaviour
     [SerializeField] private float republishTime = 5.0f; // 초 단위로 재발행
     
     [Header("ROS 설정")]
-    [SerializeField] private ROSConnector rosConnector;
+    public ROSConnector rosConnector;
     
     [Header("디버깅")]
     [SerializeField] private bool debugMode = true;

@@ -73,6 +73,7 @@ public class TFManager : MonoBehaviour
                 convertCoordinates = convertCoordinates
             };
             
+            mapPublisher.rosConnector = rosConnector;
             mapPublisher.SetStaticTransform(mapTransform);
             Debug.Log("TFManager: Map frame configured");
         }
@@ -95,6 +96,7 @@ public class TFManager : MonoBehaviour
             odomPublisher.publishRate = publishRate;
             odomPublisher.convertCoordinates = convertCoordinates;
             odomPublisher.publishOnlyChanged = true;
+            odomPublisher.rosConnector = rosConnector;
             
             Debug.Log("TFManager: Odom frame configured");
         }
@@ -117,6 +119,7 @@ public class TFManager : MonoBehaviour
             baseLinkPublisher.publishRate = publishRate;
             baseLinkPublisher.convertCoordinates = convertCoordinates;
             baseLinkPublisher.publishOnlyChanged = true;
+            baseLinkPublisher.rosConnector = rosConnector;
             
             Debug.Log("TFManager: Base link frame configured");
         }
@@ -144,6 +147,7 @@ public class TFManager : MonoBehaviour
             publisher.publishRate = publishRate;
             publisher.convertCoordinates = convertCoordinates;
             publisher.publishOnlyChanged = true;
+            publisher.rosConnector = rosConnector;
             
             sensorPublishers.Add(publisher);
             

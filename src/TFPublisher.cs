@@ -18,7 +18,7 @@ public class TFPublisher : MonoBehaviour
     [SerializeField] private bool debugMode = false;
     
     [Header("ROS 설정")]
-    [SerializeField] private ROSConnector rosConnector;
+    public ROSConnector rosConnector;
     
     private Vector3 lastPosition;
     private Quaternion lastRotation;
@@ -115,8 +115,8 @@ public class TFPublisher : MonoBehaviour
             double timeSecs = Time.time;
 
             // 위치와 회전 변환
-            Vector3 position = transform.position;
-            Quaternion rotation = transform.rotation;
+            Vector3 position = transform.localPosition;
+            Quaternion rotation = transform.localRotation;
 
             // 좌표 변환
             if (convertCoordinates)

@@ -171,11 +171,26 @@ public class RosJobTests
         Assert.Equal(1, Host.Call(Sim.Find("odom"), "TestPublish"));
         Host.Call(Sim.Find("odom"), "TestPublish");
         Sim.Seconds(0.1f);
-        var tf = Last(ros, "/tf", TFMessageMsg.Deserialize).transforms.Select(t => t.header.frame_id + ">" + t.child_frame_id);
+        var transforms = Last(ros, "/tf", TFMessageMsg.Deserialize).transforms;
+        var tf = transforms.Select(t => t.header.frame_id + ">" + t.child_frame_id);
         Assert.Equal(new[] { "base_link>camera_frame", "base_link>imu_frame", "base_link>lidar_frame", "map>odom", "odom>base_link" }, tf.OrderBy(s => s));
+        var lidar = transforms.Single(t => t.child_frame_id == "lidar_frame").transform.translation;
+        Assert.Equal((0.0, 0.0, 0.5), (lidar.x, lidar.y, Math.Round(lidar.z, 3)));   // from base_link, wherever the car is
         Host.Screen();
         foreach (var label in new[] { "Static Frames: 1", "Status: OK", "Sensor Frames: 3 active", "TF Tree Status: Complete" })
             Assert.Contains("GUI: " + label, Sim.Log);
+
+        // Frames without a publisher get one from TFManager, with its connector.
+        using var again = new RosListener();
+        Sim.Build(again.Port);
+        UnityEngine.Object.DestroyImmediate(Sim.Get<TFPublisher>("IMU"));
+        UnityEngine.Object.DestroyImmediate(Sim.Get<StaticTFPublisher>("map"));
+        Assert.True(Until(() => Connected));
+        Host.Call(Sim.Find("IMU"), "TestPublish");
+        Host.Call(Sim.Find("map"), "RepublishStaticTransforms");
+        Sim.Seconds(0.1f);
+        Assert.Contains("base_link>imu_frame", Last(again, "/tf", TFMessageMsg.Deserialize).transforms.Select(t => t.header.frame_id + ">" + t.child_frame_id));
+        Assert.Equal("map", Last(again, "/tf_static", TFMessageMsg.Deserialize).transforms.Single().child_frame_id);
     }
 
     // Job 8: both Nordetia messages, registered at load, read back field for field through MessageRegistry.
