@@ -145,8 +145,9 @@ public class TopViewCamera : MonoBehaviour
     /// </summary>
     void UpdateCameraPosition()
     {
-        // 쿼터뷰 위치 계산
-        Vector3 cameraPos = targetPosition + Vector3.up * cameraHeight;
+        // 쿼터뷰 위치 계산 (기울어진 시선이 타겟에 닿도록 높이 / tan(기울기)만큼 뒤로)
+        Vector3 viewOffset = Vector3.up - Vector3.forward / Mathf.Tan(cameraTilt * Mathf.Deg2Rad);
+        Vector3 cameraPos = targetPosition + viewOffset * cameraHeight;
         
         // 위치 적용
         transform.position = cameraPos;
@@ -163,7 +164,7 @@ public class TopViewCamera : MonoBehaviour
         else if (cam)
         {
             // 원근 투영일 경우 높이 조절
-            transform.position = targetPosition + Vector3.up * (cameraHeight * (currentZoom / initialZoom));
+            transform.position = targetPosition + viewOffset * (cameraHeight * (currentZoom / initialZoom));
         }
     }
     

@@ -31,10 +31,11 @@ public class UiJobTests
         Sim.Build();
         Host.Step();
         var cam = Sim.Find("TopViewCamera").transform;
-        Assert.Equal(new Vector3(0, 20, 0), cam.position);
+        Assert.Equal(new Vector3(0, 20, -20), cam.position);
+        Assert.True(Vector3.Angle(cam.forward, Car.position - cam.position) < 0.01f);   // the 45° view centres the car
         Host.Hold(KeyCode.W, 10);
         Host.Step(10);
-        Assert.Equal(2f, cam.position.z, 3);
+        Assert.Equal(2f - 20f, cam.position.z, 3);
         Host.Scroll(2);
         Host.Step();
         Assert.Equal(16f, cam.position.y, 3);
@@ -45,13 +46,13 @@ public class UiJobTests
         Host.Mouse(2);
         Sim.Seconds(3);
         Assert.Equal(30f, cam.position.x, 1);
-        Assert.Equal(5f, cam.position.z, 1);
+        Assert.Equal(5f - 16f, cam.position.z, 1);
         Host.Mouse(2);
         Place(-30, 15);
         Sim.Seconds(1);
         Assert.Equal(30f, cam.position.x, 1);
         Host.Call(Sim.Find("TopViewCamera"), "JumpToTarget");
-        Assert.Equal(new Vector3(-30, 16, 15), cam.position);
+        Assert.Equal(new Vector3(-30, 16, 15 - 16), cam.position);
     }
 
     // Rule (job 18): zoom is clamped to 5..30, so the perspective height stays within 10..60.
