@@ -185,6 +185,7 @@ public class LidarSensor : MonoBehaviour
         {
             if (line != null)
             {
+                Destroy(line.material); // 선마다 만든 재질도 함께 해제
                 Destroy(line.gameObject);
             }
         }
@@ -248,6 +249,11 @@ public class LidarSensor : MonoBehaviour
     {
         Debug.Log("LidarSensor: Running manual test...");
         visualizeRays = true;
+        // Start 전(에디터 모드)에는 아직 배열이 없으므로 만들어 둠
+        if (ranges == null)
+        {
+            ranges = new float[rayCount];
+        }
         ScanLaser(ranges);
         Debug.Log("LidarSensor: Test completed. Check Game View for visualization.");
     }

@@ -85,6 +85,9 @@ public class RosJobTests
     [Fact]
     public void LidarScansAtTenHertzAndDrawsRays()
     {
+        Sim.Build();
+        Assert.Equal(1, Host.Call(Sim.Find("Lidar"), "TestLidar"));   // before Start, as the context menu in edit mode
+        Assert.Contains("LidarSensor: Test completed.", Sim.Log);
         using var ros = Linked();
         Assert.InRange(Rate(ros, "/vehicle/Lidar")[0], 16, 20);
         var scan = Last(ros, "/vehicle/Lidar", LaserScanMsg.Deserialize);
