@@ -14,8 +14,8 @@ public class NodeBasedLaneCollider : MonoBehaviour
     public float nodeSize = 0.1f;
     
     // 생성된 노드와 콜라이더를 담을 리스트
-    private List<GameObject> nodes = new List<GameObject>();
-    private List<GameObject> colliders = new List<GameObject>();
+    [SerializeField] private List<GameObject> nodes = new List<GameObject>();
+    [SerializeField] private List<GameObject> colliders = new List<GameObject>();
     
     // 에디터에서 Scene 뷰에 시각화
     void OnDrawGizmosSelected()
