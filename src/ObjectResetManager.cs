@@ -86,14 +86,14 @@ public class ObjectResetManager : MonoBehaviour
                     obj.transform.position = initialData.position;
                     obj.transform.rotation = initialData.rotation;
 
-                    // 물리 속성 초기화
-                    rb.linearVelocity = Vector3.zero;
-                    rb.angularVelocity = Vector3.zero;
-
                     // 원래 설정 복원
                     rb.constraints = originalConstraints;
                     rb.useGravity = hadGravity;
                     rb.isKinematic = wasKinematic;
+
+                    // 물리 속성 초기화 (키네마틱 상태에서 쓴 속도는 무시되므로 복원 후에)
+                    rb.linearVelocity = Vector3.zero;
+                    rb.angularVelocity = Vector3.zero;
                 }
                 else
                 {
