@@ -78,8 +78,8 @@ public class TrafficViolationDetector : MonoBehaviour
     }
     void OnTriggerEnter(Collider other)
     {
-        // 차량인지 확인
-        if (IsVehicle(other.gameObject))
+        // 차량인지 확인 (신호등이 없어 비활성화된 경우에도 트리거 이벤트는 오므로 무시)
+        if (enabled && IsVehicle(other.gameObject))
         {
             int vehicleId = other.gameObject.GetInstanceID();
 
@@ -164,6 +164,13 @@ public class TrafficViolationDetector : MonoBehaviour
         // 차량이 현재 구역에 있는지 확인
         if (!vehiclesInZone.ContainsKey(vehicleId))
             return;
+
+        // 구역 안에서 파괴된 차량은 나가는 이벤트가 없으므로 여기서 목록에서 뺌
+        if (vehicleObject == null)
+        {
+            vehiclesInZone.Remove(vehicleId);
+            return;
+        }
             
         // 차량 컨트롤러 가져오기
         VehicleController controller = vehicleObject.GetComponent<VehicleController>();
