@@ -149,7 +149,7 @@ public class VehicleController : MonoBehaviour
         
         // 현재 속도를 목표 속도로 부드럽게 전환
         currentSpeed = Mathf.Lerp(currentSpeed, targetSpeed, Time.fixedDeltaTime * 
-            (Mathf.Abs(targetSpeed) > Mathf.Abs(currentSpeed) ? accelerationFactor : brakingFactor));
+            (targetSpeed * currentSpeed >= 0 && Mathf.Abs(targetSpeed) > Mathf.Abs(currentSpeed) ? accelerationFactor : brakingFactor));
         
         // 조향각 부드럽게 조절
         currentSteeringAngle = Mathf.Lerp(currentSteeringAngle, targetSteeringAngle, 
