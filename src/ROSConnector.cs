@@ -113,8 +113,8 @@ public class ROSConnector : MonoBehaviour
     // ROS 메시지 처리
     private void ReceiveControlCommand(NordetiaMotorMsg command)
     {
-        float speed = (float)command.speed;
-        float steeringAngle = (float)command.angle;
+        float speed = command.speed;
+        float steeringAngle = command.angle;
         
         if (debugMode)
         {
@@ -123,7 +123,7 @@ public class ROSConnector : MonoBehaviour
         
         if (vehicleController != null)
         {
-            // reverseMode 파라미터(isReverse)를 false로 제공
+            // 수동 조작이 아니므로 isManual은 false
             vehicleController.SetControl(speed, steeringAngle, false);
             if (debugMode)
             {
@@ -543,16 +543,16 @@ public class ROSConnector : MonoBehaviour
     }
     
     // TF 발행 메서드
-    public void PublishTransform(TransformStampedMsg transform, bool isStatic = false)
+    public void PublishTransform(TransformStampedMsg transformStamped, bool isStatic = false)
     {
         if (isStatic)
         {
             bool found = false;
             for (int i = 0; i < staticTfMessages.Count; i++)
             {
-                if (staticTfMessages[i].child_frame_id == transform.child_frame_id)
+                if (staticTfMessages[i].child_frame_id == transformStamped.child_frame_id)
                 {
-                    staticTfMessages[i] = transform;
+                    staticTfMessages[i] = transformStamped;
                     found = true;
                     break;
                 }
@@ -560,7 +560,7 @@ public class ROSConnector : MonoBehaviour
             
             if (!found)
             {
-                staticTfMessages.Add(transform);
+                staticTfMessages.Add(transformStamped);
             }
             
             PublishStaticTFMessages();
@@ -570,9 +570,9 @@ public class ROSConnector : MonoBehaviour
             bool found = false;
             for (int i = 0; i < tfMessages.Count; i++)
             {
-                if (tfMessages[i].child_frame_id == transform.child_frame_id)
+                if (tfMessages[i].child_frame_id == transformStamped.child_frame_id)
                 {
-                    tfMessages[i] = transform;
+                    tfMessages[i] = transformStamped;
                     found = true;
                     break;
                 }
@@ -580,7 +580,7 @@ public class ROSConnector : MonoBehaviour
             
             if (!found)
             {
-                tfMessages.Add(transform);
+                tfMessages.Add(transformStamped);
             }
         }
     }
