@@ -79,15 +79,15 @@ public class StaticTFPublisher : MonoBehaviour
     /// <summary>
     /// 정적 변환 설정
     /// </summary>
-    public void SetStaticTransform(StaticTransform transform)
+    public void SetStaticTransform(StaticTransform staticTransform)
     {
         // 기존 변환 업데이트 또는 새 변환 추가
         bool updated = false;
         for (int i = 0; i < staticTransforms.Count; i++)
         {
-            if (staticTransforms[i].childFrame == transform.childFrame)
+            if (staticTransforms[i].childFrame == staticTransform.childFrame)
             {
-                staticTransforms[i] = transform;
+                staticTransforms[i] = staticTransform;
                 updated = true;
                 break;
             }
@@ -95,13 +95,13 @@ public class StaticTFPublisher : MonoBehaviour
         
         if (!updated)
         {
-            staticTransforms.Add(transform);
+            staticTransforms.Add(staticTransform);
         }
         
         // 초기화되었다면 즉시 발행
         if (isInitialized)
         {
-            PublishStaticTransform(transform);
+            PublishStaticTransform(staticTransform);
         }
     }
     
@@ -120,9 +120,9 @@ public class StaticTFPublisher : MonoBehaviour
             Debug.Log($"StaticTFPublisher: Publishing {staticTransforms.Count} static transforms");
 
         // 각 정적 변환 발행
-        foreach (var transform in staticTransforms)
+        foreach (var staticTransform in staticTransforms)
         {
-            PublishStaticTransform(transform);
+            PublishStaticTransform(staticTransform);
         }
     }
 
@@ -227,17 +227,14 @@ public class StaticTFPublisher : MonoBehaviour
         Gizmos.color = Color.cyan; // 정적 TF는 다른 색상으로 표시
         
         // 각 정적 변환 시각화
-        foreach (var transform in staticTransforms)
+        foreach (var staticTransform in staticTransforms)
         {
             // 부모 위치는 원점으로 가정
             Vector3 parentPos = Vector3.zero;
             
             // 원점에서 정적 변환 위치까지 선으로 연결
-            Vector3 dashStart = parentPos;
-            Vector3 dashEnd = transform.position;
-            
-            Gizmos.DrawLine(dashStart, dashEnd);
-            Gizmos.DrawSphere(dashEnd, 0.1f);
+            Gizmos.DrawLine(parentPos, staticTransform.position);
+            Gizmos.DrawSphere(staticTransform.position, 0.1f);
         }
     }
 }
