@@ -97,7 +97,7 @@ public class LidarSensor : MonoBehaviour
         }
         
         float scanTime = 0.025f; // 고정된 스캔 시간
-        float rangeResolution = scanTime / rayCount;
+        float timeIncrement = scanTime / rayCount;
         
         // 라이다 스캔 상태 로깅 (100프레임마다)
         if (Time.frameCount % 100 == 0) 
@@ -113,7 +113,7 @@ public class LidarSensor : MonoBehaviour
             angleMin, 
             angleMax, 
             angleIncrement, 
-            rangeResolution, 
+            timeIncrement, 
             scanTime, 
             minRange, 
             maxRange, 
@@ -197,8 +197,7 @@ public class LidarSensor : MonoBehaviour
         GameObject lineObj = new GameObject("LidarRay");
         lineObj.transform.parent = transform;
         
-        int layerId = LayerMask.NameToLayer("LidarRay");
-        lineObj.layer = layerId;
+        lineObj.layer = LayerMask.NameToLayer("LidarRay");
         
         LineRenderer line = lineObj.AddComponent<LineRenderer>();
         line.positionCount = 2;
