@@ -135,9 +135,8 @@ public class SingleColliderTimer : MonoBehaviour
         {
             TimeSpan timeSpan = TimeSpan.FromSeconds(elapsedTime);
             // 포맷: MM:SS.MS (분:초.밀리초)
-            string timeString = string.Format("{0:00}:{1:00}.{2:00}",
+            timerText.text = string.Format("{0:00}:{1:00}.{2:00}",
                 timeSpan.Minutes, timeSpan.Seconds, timeSpan.Milliseconds / 10);
-            timerText.text = timeString;
         }
     }
 

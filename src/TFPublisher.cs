@@ -68,9 +68,7 @@ public class TFPublisher : MonoBehaviour
         if (publishTimer >= (1.0f / publishRate))
         {
             // 변경 감지 또는 항상 발행
-            bool shouldPublish = !publishOnlyChanged | HasTransformChanged();
-            
-            if (shouldPublish)
+            if (!publishOnlyChanged | HasTransformChanged())
             {
                 PublishTransform();
             }

@@ -51,8 +51,7 @@ public class TrafficConePhysics : MonoBehaviour
             return;
 
         // 지정된 태그에 해당하는지 확인
-        bool shouldHandle = ShouldReactTo(collision.gameObject.tag);
-        if (!shouldHandle)
+        if (!ShouldReactTo(collision.gameObject.tag))
             return;
 
         // 충돌력이 임계값 이상인지 확인
@@ -67,7 +66,7 @@ public class TrafficConePhysics : MonoBehaviour
         ApplyHitForces(direction, collision.impulse.magnitude);
     }
 
-    private void ApplyHitForces(Vector3 direction, float impactSpeed)
+    private void ApplyHitForces(Vector3 direction, float impactForce)
     {
         hasBeenHit = true;
         
@@ -76,8 +75,8 @@ public class TrafficConePhysics : MonoBehaviour
             rb.isKinematic = false; // 물리 시뮬레이션 활성화
         }
         
-        // 충돌 강도에 비례하여 힘 조절 (기본 hitForce에 impact 속도 반영)
-        float scaledForce = hitForce * Mathf.Clamp(impactSpeed, 1f, 10f);
+        // 충돌 강도에 비례하여 힘 조절 (기본 hitForce에 충격량 반영)
+        float scaledForce = hitForce * Mathf.Clamp(impactForce, 1f, 10f);
         
         // 직선 충격 + 약간의 상승력
         rb.AddForce(direction * scaledForce + Vector3.up * upwardForce, ForceMode.Impulse);
