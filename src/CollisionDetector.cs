@@ -150,7 +150,7 @@ public class CollisionDetector : MonoBehaviour
                 collisionsByType[type] = 0;
             collisionsByType[type]++;
 
-            // Cone 관련 충돌이라면 ConeCollisons 카운팅
+            // Cone 관련 충돌이라면 ConeCollisions 카운팅
             if (otherObject.name.Contains("coneL") || otherObject.name.Contains("coneR"))
             {
                 ConeCollisions++;
